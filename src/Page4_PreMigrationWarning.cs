@@ -45,6 +45,12 @@ namespace Calranex.UnityConnection.NetworkMigrationTool
         public Page4_PreMigrationWarning()
         {
             InitializeComponent();
+            // Registered as the default before the neighbours are resolved, as Page3_DefineTopology does, so
+            // Page5_Migration gets this instance rather than building a second one.
+            if (_defaultInstance == null)
+            {
+                _defaultInstance = this;
+            }
             FormNext = Page5_Migration.Default;
             FormPrev = Page3B_ReplicationOptions.Default;
             buttonPrevious.Enabled = true;

@@ -1,0 +1,12 @@
+namespace Calranex.UnityConnectionSetup
+{
+    public enum UnityObjectType
+    {
+        Subscriber,
+        SystemContact,
+        DistributionList,
+        Partition,
+        Location,
+        Searchspace
+    }
+}
