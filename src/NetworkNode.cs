@@ -122,9 +122,8 @@ namespace Calranex.UnityConnection.NetworkMigrationTool
                     }
 
 					// The login is attempted only while the partner handle has no database
-					// functions. After one successful login, the block is skipped, and the code
-					// falls through to the warning and returns the primary rather than the partner
-					// handle.
+					// functions. After one successful login, the block is skipped, and every later
+					// read returns the partner handle.
 					if (_connectionServerSub.DatabaseFunctions == null && ClusterPartnerHostName.Length > 0 && ClusterPartnerHostName != "{none}")
 	                {
 						Logger.Log("(debug) Logging into sub:" + ClusterPartnerHostName, true, true, false, true, false, false, false);
@@ -135,12 +134,9 @@ namespace Calranex.UnityConnection.NetworkMigrationTool
 		                    Logger.Log("(error) failed logging into sub server via ODBC:"+ClusterPartnerHostName, true, true, false, false, false, false, false);
 							return null;
 	                    }
-						
-						return _connectionServerSub;
 	                }
 
-	                Logger.Log("(warning) * Sub does not respond to ping request but no cluster host detected to fail over to *", true, true, false, false, false, false, false);
-					return _connectionServerPub;
+					return _connectionServerSub;
 
                 }
                 catch (Exception oException)
