@@ -81,21 +81,19 @@ namespace Calranex.UnityConnection.NetworkMigrationTool
             // 
             // labelTitle
             // 
-            this.labelTitle.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left)
-            | System.Windows.Forms.AnchorStyles.Right)));
+            this.labelTitle.Dock = System.Windows.Forms.DockStyle.Top;
             this.labelTitle.Font = new System.Drawing.Font("Microsoft Sans Serif", 14.25F, System.Drawing.FontStyle.Bold);
-            this.labelTitle.Location = new System.Drawing.Point(12, 9);
             this.labelTitle.Name = "labelTitle";
-            this.labelTitle.Size = new System.Drawing.Size(476, 28);
+            this.labelTitle.Padding = new System.Windows.Forms.Padding(9, 9, 9, 0);
+            this.labelTitle.Size = new System.Drawing.Size(500, 37);
             this.labelTitle.TabIndex = 0;
             // 
             // labelPageDescription
             // 
-            this.labelPageDescription.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left)
-            | System.Windows.Forms.AnchorStyles.Right)));
-            this.labelPageDescription.Location = new System.Drawing.Point(12, 42);
+            this.labelPageDescription.Dock = System.Windows.Forms.DockStyle.Top;
             this.labelPageDescription.Name = "labelPageDescription";
-            this.labelPageDescription.Size = new System.Drawing.Size(476, 55);
+            this.labelPageDescription.Padding = new System.Windows.Forms.Padding(9, 5, 9, 0);
+            this.labelPageDescription.Size = new System.Drawing.Size(500, 55);
             this.labelPageDescription.TabIndex = 1;
             // 
             // panelButtons: docked to the bottom, laying the buttons out from the right, so they stay in the corner
@@ -132,8 +130,8 @@ namespace Calranex.UnityConnection.NetworkMigrationTool
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(500, 300);
-            this.Controls.Add(this.labelTitle);
             this.Controls.Add(this.labelPageDescription);
+            this.Controls.Add(this.labelTitle);
             this.Controls.Add(this.panelButtons);
             this.Name = "FrmWizardPageBase";
             this.Text = "Network Migration";
