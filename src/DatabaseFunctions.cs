@@ -99,14 +99,19 @@ namespace Calranex.Unity.Connection
         public FetchResult FillDataReader(string pSql, out IfxDataReader pDataReader, bool pLogErrors, params object[] pValues)
         {
             pDataReader = null;
+            IfxCommand oCommand = null;
             try
             {
-                var oCommand = OpenCommand(pSql, pValues);
+                oCommand = OpenCommand(pSql, pValues);
                 pDataReader = oCommand.ExecuteReader(CommandBehavior.CloseConnection);
                 return new FetchResult(true, "");
             }
             catch (Exception oEx)
             {
+                if (oCommand != null)
+                {
+                    oCommand.Connection.Dispose();
+                }
                 return Failure(pSql, oEx, pLogErrors);
             }
         }
