@@ -95,7 +95,7 @@ namespace Calranex.UnityConnection.NetworkMigrationTool.Tests
             DismissingMessages(() => StartTests.Click(oPage, "buttonAddNode"));
 
             Assert.Equal(5, oTree.Nodes[0].Nodes.Count);
-            Assert.Equal(1, ((ListBox)oPage.Controls.Find("listServersToAddToTopology", true).Single()).Items.Count);
+            Assert.Single(((ListBox)oPage.Controls.Find("listServersToAddToTopology", true).Single()).Items);
             DismissingMessages(() => StartTests.Click(oPage, "buttonNext"));
             Assert.True(oPage.Visible);
             StartTests.Click(oPage, "ButtonClearAll");
