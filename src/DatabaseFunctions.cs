@@ -12,17 +12,17 @@ namespace Calranex.Unity.Connection
     {
         public bool Successful { get; private set; }
 
-        public string ErrorText { get; private set; }
+        private readonly string _errorText;
 
         internal FetchResult(bool pSuccessful, string pErrorText)
         {
             Successful = pSuccessful;
-            ErrorText = pErrorText;
+            _errorText = pErrorText;
         }
 
         public override string ToString()
         {
-            return Successful ? "Successful" : "Failed: " + ErrorText;
+            return Successful ? "Successful" : "Failed: " + _errorText;
         }
     }
 
