@@ -698,29 +698,35 @@ namespace Calranex.UnityConnection.NetworkMigrationTool
                 Logger.Log("(error) in BuildPartitionList on NetworkNode.cs:" + oFetchResult, true, true, false, false, false, false, false);
                 return;
             }
-            // The reader is disposed only after the loop finishes. Row errors are caught inside
-            // the loop, so they do not skip the dispose.
-            while (oReader.Read())
+            // The reader is disposed however the loop ends, a failed Read included. Row errors are
+            // caught inside the loop, so they do not end it.
+            try
             {
-                // add it anyway
-                try
+                while (oReader.Read())
                 {
-                    var oNn = new Partition(oReader["ObjectId"].ToString(), oReader["Name"].ToString(),
-                                            oReader["LocationObjectId"].ToString(),
-                                            Int32.Parse(oReader["ObjectVersion"].ToString()));
-
-                    Partitions.Add(oNn);
-                }
-                catch (Exception oEx)
-                {
-                    if (Debugger.IsAttached)
+                    // add it anyway
+                    try
                     {
-                        Debugger.Break();
+                        var oNn = new Partition(oReader["ObjectId"].ToString(), oReader["Name"].ToString(),
+                                                oReader["LocationObjectId"].ToString(),
+                                                Int32.Parse(oReader["ObjectVersion"].ToString()));
+
+                        Partitions.Add(oNn);
                     }
-                    Logger.Log("(error) extracting data from row in BuildPartitionList:" + oEx, true, true, false, false, false, false, false);
+                    catch (Exception oEx)
+                    {
+                        if (Debugger.IsAttached)
+                        {
+                            Debugger.Break();
+                        }
+                        Logger.Log("(error) extracting data from row in BuildPartitionList:" + oEx, true, true, false, false, false, false, false);
+                    }
                 }
             }
-            oReader.Dispose();
+            finally
+            {
+                oReader.Dispose();
+            }
             Logger.Log("    Finished with partition list build", true, true, false, false, false, false, false);
         }
 
@@ -746,26 +752,32 @@ namespace Calranex.UnityConnection.NetworkMigrationTool
                 Logger.Log("(error) in BuildVpimLocationList on NetworkNode.cs:" + oFetchResult, true, true, false, false, false, false, false);
                 return;
             }
-            while (oReader.Read())
+            try
             {
-                // add it anyway
-                try
+                while (oReader.Read())
                 {
-                    var oNn = new VpimLocation(oReader["ObjectId"].ToString(), oReader["DisplayName"].ToString(),
-                                              oReader["LocationObjectId"].ToString());
-
-                    VpimLocations.Add(oNn);
-                }
-                catch (Exception oEx)
-                {
-                    if (Debugger.IsAttached)
+                    // add it anyway
+                    try
                     {
-                        Debugger.Break();
+                        var oNn = new VpimLocation(oReader["ObjectId"].ToString(), oReader["DisplayName"].ToString(),
+                                                  oReader["LocationObjectId"].ToString());
+
+                        VpimLocations.Add(oNn);
                     }
-                    Logger.Log("(error) extracting data from row in BuildVpimLocationList:" + oEx, true, true, false, false, false, false, false);
+                    catch (Exception oEx)
+                    {
+                        if (Debugger.IsAttached)
+                        {
+                            Debugger.Break();
+                        }
+                        Logger.Log("(error) extracting data from row in BuildVpimLocationList:" + oEx, true, true, false, false, false, false, false);
+                    }
                 }
             }
-            oReader.Dispose();
+            finally
+            {
+                oReader.Dispose();
+            }
             Logger.Log("    Finished with VPIM location list build", true, true, false, false, false, false, false);
         }
 
@@ -790,27 +802,33 @@ namespace Calranex.UnityConnection.NetworkMigrationTool
                 Logger.Log("(error) in BuildSearchSpaceList on NetworkNode.cs:" + oFetchResult, true, true, false, false, false, false, false);
                 return;
             }
-            while (oReader.Read())
+            try
             {
-                // add it anyway
-                try
+                while (oReader.Read())
                 {
-                    var oNn = new SearchSpace(oReader["ObjectId"].ToString(), oReader["Name"].ToString(),
-                                              oReader["LocationObjectId"].ToString(),
-                                              Int32.Parse(oReader["ObjectVersion"].ToString()));
-
-                    SearchSpaces.Add(oNn);
-                }
-                catch (Exception oEx)
-                {
-                    if (Debugger.IsAttached)
+                    // add it anyway
+                    try
                     {
-                        Debugger.Break();
+                        var oNn = new SearchSpace(oReader["ObjectId"].ToString(), oReader["Name"].ToString(),
+                                                  oReader["LocationObjectId"].ToString(),
+                                                  Int32.Parse(oReader["ObjectVersion"].ToString()));
+
+                        SearchSpaces.Add(oNn);
                     }
-                    Logger.Log("(error) fetching data from row in BuildSearchSpaceList:" + oEx, true, true, false, false, false, false, false);
+                    catch (Exception oEx)
+                    {
+                        if (Debugger.IsAttached)
+                        {
+                            Debugger.Break();
+                        }
+                        Logger.Log("(error) fetching data from row in BuildSearchSpaceList:" + oEx, true, true, false, false, false, false, false);
+                    }
                 }
             }
-            oReader.Dispose();
+            finally
+            {
+                oReader.Dispose();
+            }
             Logger.Log("    Finished with search space list build", true, true, false, false, false, false, false);
         }
 
