@@ -107,7 +107,7 @@ namespace Calranex.UnityConnection.NetworkMigrationTool
                         }
                     }
                     // here if we're in a failover state. 
-                    if (ClusterPartnerHostName.Length == 0 || ClusterPartnerHostName == "{none}")
+                    if (string.IsNullOrEmpty(ClusterPartnerHostName) || ClusterPartnerHostName == "{none}")
                     {
                         // no subscriber to fail to, return the pub with whatever status it has
                         Logger.Log("(warning) * Pub does not respond to ping request but no cluster host detected to fail over to *", true, true, false, false, false, false, false);
