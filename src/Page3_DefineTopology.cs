@@ -15,6 +15,8 @@ namespace Calranex.UnityConnection.NetworkMigrationTool
         private const int MaxChildrenPerNode = 5; // a node can have at most 5 children
         private const int MaxDepthOfNodeTree = 2; // the root is depth 0, so the tree holds 3 levels of nodes
 
+        private readonly System.Drawing.Font _selectedNodeFont; // one bold font, moved from node to node as the selection moves
+
         #region Default Instance
 
         private static Page3_DefineTopology _defaultInstance;
@@ -51,6 +53,7 @@ namespace Calranex.UnityConnection.NetworkMigrationTool
         public Page3_DefineTopology()
         {
             InitializeComponent();
+            _selectedNodeFont = new System.Drawing.Font(treeTopology.Font, System.Drawing.FontStyle.Bold);
             // This is registered as the default before FormNext and FormPrev are resolved. A
             // neighbouring page that asks for Page3_DefineTopology.Default while being built then
             // gets this instance rather than constructing another one.
@@ -148,7 +151,7 @@ namespace Calranex.UnityConnection.NetworkMigrationTool
             {
                 Recurs_ClearAllBoldNodes(node);
             }
-            pNode.NodeFont = new System.Drawing.Font(treeTopology.Font, System.Drawing.FontStyle.Regular); 
+            pNode.NodeFont = null; // the tree's own, regular font
         }
 
 
@@ -267,7 +270,7 @@ namespace Calranex.UnityConnection.NetworkMigrationTool
             // Only the current selection is shown bold, so every other node is reset first.
             ClearAllBoldNodes();
             
-            treeTopology.SelectedNode.NodeFont = new System.Drawing.Font(treeTopology.Font, System.Drawing.FontStyle.Bold); 
+            treeTopology.SelectedNode.NodeFont = _selectedNodeFont;
             // Reassigning Text makes the TreeView re-measure the node, so the wider bold text is
             // not clipped.
             treeTopology.SelectedNode.Text += string.Empty;
