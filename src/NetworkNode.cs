@@ -329,15 +329,15 @@ namespace Calranex.UnityConnection.NetworkMigrationTool
             {
                 foreach (DataRow oDataRow in oLocationTable.Rows)
                 {
-                    var oLocal = new RemoteNetworkNode();
+                    var oRemoteNode = new RemoteNetworkNode();
                     // A non-numeric DestinationType throws here. That aborts the whole list and
                     // returns false, unlike the object list builders, which skip bad rows.
-                    oLocal.DestinationType = int.Parse(oDataRow["DestinationType"].ToString());
-                    oLocal.HostAddress = oDataRow["HostAddress"].ToString();
-                    oLocal.LocationName = oDataRow["DisplayName"].ToString();
-                    oLocal.LocationObjectId = oDataRow["ObjectId"].ToString();
-                    oLocal.SystemVersion = oDataRow["SystemVersion"].ToString();
-                    RemoteNetworkNodes.Add(oLocal);
+                    oRemoteNode.DestinationType = int.Parse(oDataRow["DestinationType"].ToString());
+                    oRemoteNode.HostAddress = oDataRow["HostAddress"].ToString();
+                    oRemoteNode.LocationName = oDataRow["DisplayName"].ToString();
+                    oRemoteNode.LocationObjectId = oDataRow["ObjectId"].ToString();
+                    oRemoteNode.SystemVersion = oDataRow["SystemVersion"].ToString();
+                    RemoteNetworkNodes.Add(oRemoteNode);
                 }
             }
             catch (Exception oEx)
@@ -553,11 +553,11 @@ namespace Calranex.UnityConnection.NetworkMigrationTool
                 // add it anyway
                 try
                 {
-                    var oNn = new Subscriber(oRow["ObjectId"].ToString(), oRow["DisplayName"].ToString(),
+                    var oSubscriber = new Subscriber(oRow["ObjectId"].ToString(), oRow["DisplayName"].ToString(),
                                              oRow["DtmfAccessId"].ToString(), oRow["LocationObjectId"].ToString(),
                                              Int32.Parse(oRow["ObjectVersion"].ToString()));
 
-                    Subscribers.Add(oNn);
+                    Subscribers.Add(oSubscriber);
                 }
                 catch (Exception oEx)
                 {
@@ -607,11 +607,11 @@ namespace Calranex.UnityConnection.NetworkMigrationTool
                 try
                 {
 
-                    var oNn = new Contact(oRow["ObjectId"].ToString(), oRow["DisplayName"].ToString(),
+                    var oContact = new Contact(oRow["ObjectId"].ToString(), oRow["DisplayName"].ToString(),
                                           oRow["DtmfAccessId"].ToString(), oRow["LocationObjectId"].ToString(),
                                           Int32.Parse(oRow["objectversion"].ToString()));
 
-                    Contacts.Add(oNn);
+                    Contacts.Add(oContact);
                 }
                 catch (Exception oEx)
                 {
@@ -657,10 +657,10 @@ namespace Calranex.UnityConnection.NetworkMigrationTool
                 {
                     // Location comes before the access id in this constructor, unlike Subscriber
                     // and Contact. Keep the argument order matching the constructor.
-                    var oNn = new PublicDistributionList(oRow["ObjectId"].ToString(), oRow["DisplayName"].ToString(),
+                    var oList = new PublicDistributionList(oRow["ObjectId"].ToString(), oRow["DisplayName"].ToString(),
                                                          oRow["LocationObjectId"].ToString(), oRow["DtmfAccessId"].ToString(),
                                                          Int32.Parse(oRow["ObjectVersion"].ToString()));
-                    PublicDistributionLists.Add(oNn);
+                    PublicDistributionLists.Add(oList);
                 }
                 catch (Exception oEx)
                 {
@@ -707,11 +707,11 @@ namespace Calranex.UnityConnection.NetworkMigrationTool
                     // add it anyway
                     try
                     {
-                        var oNn = new Partition(oReader["ObjectId"].ToString(), oReader["Name"].ToString(),
+                        var oPartition = new Partition(oReader["ObjectId"].ToString(), oReader["Name"].ToString(),
                                                 oReader["LocationObjectId"].ToString(),
                                                 Int32.Parse(oReader["ObjectVersion"].ToString()));
 
-                        Partitions.Add(oNn);
+                        Partitions.Add(oPartition);
                     }
                     catch (Exception oEx)
                     {
@@ -759,10 +759,10 @@ namespace Calranex.UnityConnection.NetworkMigrationTool
                     // add it anyway
                     try
                     {
-                        var oNn = new VpimLocation(oReader["ObjectId"].ToString(), oReader["DisplayName"].ToString(),
+                        var oVpimLocation = new VpimLocation(oReader["ObjectId"].ToString(), oReader["DisplayName"].ToString(),
                                                   oReader["LocationObjectId"].ToString());
 
-                        VpimLocations.Add(oNn);
+                        VpimLocations.Add(oVpimLocation);
                     }
                     catch (Exception oEx)
                     {
@@ -809,11 +809,11 @@ namespace Calranex.UnityConnection.NetworkMigrationTool
                     // add it anyway
                     try
                     {
-                        var oNn = new SearchSpace(oReader["ObjectId"].ToString(), oReader["Name"].ToString(),
+                        var oSearchSpace = new SearchSpace(oReader["ObjectId"].ToString(), oReader["Name"].ToString(),
                                                   oReader["LocationObjectId"].ToString(),
                                                   Int32.Parse(oReader["ObjectVersion"].ToString()));
 
-                        SearchSpaces.Add(oNn);
+                        SearchSpaces.Add(oSearchSpace);
                     }
                     catch (Exception oEx)
                     {
@@ -973,9 +973,9 @@ namespace Calranex.UnityConnection.NetworkMigrationTool
             }
 
             Logger.Log("    Checking for orphaned contacts", true, true, false, false, false, false, false);
-            var oExtraRemoteUsers = new HashSet<Contact>(Contacts);
-            oExtraRemoteUsers.ExceptWith(oIntersect);
-            foreach (Contact oExtraContact in oExtraRemoteUsers)
+            var oExtraRemoteContacts = new HashSet<Contact>(Contacts);
+            oExtraRemoteContacts.ExceptWith(oIntersect);
+            foreach (Contact oExtraContact in oExtraRemoteContacts)
             {
                 //only show errors for cases in which the missing user home server is the pOtherNode
                 if (oExtraContact.LocationObjectId != LocationObjectId)
