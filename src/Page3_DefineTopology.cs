@@ -224,8 +224,8 @@ namespace Calranex.UnityConnection.NetworkMigrationTool
                 MessageBox.Show(oMessage);
                 return;
             }
-            var okSelectedNode = listServersToAddToTopology.SelectedItem as NetworkNode;
-            if (okSelectedNode == null)
+            var oSelectedNode = listServersToAddToTopology.SelectedItem as NetworkNode;
+            if (oSelectedNode == null)
             {
                 Calranex.Utility.Logger.Log("(error) getting network node from list in ButtonAddNode_Click", true, true, false, false, true, false, false);
                 return;
@@ -237,7 +237,7 @@ namespace Calranex.UnityConnection.NetworkMigrationTool
             // is the displayed text.
             if (treeTopology.Nodes.Count == 0)
             {
-                treeTopology.Nodes.Add(okSelectedNode.LocationObjectId, okSelectedNode.ServerName);
+                treeTopology.Nodes.Add(oSelectedNode.LocationObjectId, oSelectedNode.ServerName);
                 treeTopology.SelectedNode = treeTopology.Nodes[0];
                 treeTopology.SelectedNode.Expand();
                 RemoveSelectedNodeFromAvailableList();
@@ -258,7 +258,7 @@ namespace Calranex.UnityConnection.NetworkMigrationTool
             }
 
             // add to the selected node
-            treeTopology.SelectedNode.Nodes.Add(okSelectedNode.LocationObjectId, okSelectedNode.ServerName);
+            treeTopology.SelectedNode.Nodes.Add(oSelectedNode.LocationObjectId, oSelectedNode.ServerName);
             treeTopology.SelectedNode.Expand();
 
             RemoveSelectedNodeFromAvailableList();
@@ -327,7 +327,7 @@ namespace Calranex.UnityConnection.NetworkMigrationTool
         /// <summary>
         /// Returns the location ids of the root's direct children (depth 1), in tree order.
         /// </summary>
-        public List<string> GetLocationIdsOfTireTwoNodes()
+        public List<string> GetLocationIdsOfTierTwoNodes()
         {
             var o = new List<string>();
             foreach (TreeNode node in treeTopology.Nodes[0].Nodes)
@@ -340,11 +340,11 @@ namespace Calranex.UnityConnection.NetworkMigrationTool
         public List<string> GetChildrenOfNodeByLocationId(string pLocationObjectId)
         {
             var o = new List<string>();
-            var okNode = GetTreeNodeByLocationId(pLocationObjectId);
+            var oTreeNode = GetTreeNodeByLocationId(pLocationObjectId);
             // An unknown id and a leaf both yield an empty list.
-            if (okNode == null || okNode.Nodes.Count == 0) return o;
+            if (oTreeNode == null || oTreeNode.Nodes.Count == 0) return o;
 
-            foreach (TreeNode node in okNode.Nodes)
+            foreach (TreeNode node in oTreeNode.Nodes)
             {
                 o.Add(node.Name);
             }
@@ -387,8 +387,8 @@ namespace Calranex.UnityConnection.NetworkMigrationTool
         public List<NetworkNode> GetImmediateNodeNeighbors(string pLocationObjectId)
         {
             var o = new List<NetworkNode>();
-            var okNode = GetTreeNodeByLocationId(pLocationObjectId);
-            if (okNode == null)
+            var oTreeNode = GetTreeNodeByLocationId(pLocationObjectId);
+            if (oTreeNode == null)
             {
                 Calranex.Utility.Logger.Log("(warning) tree node not found by locationId in GetImmediateNodeNeighbors:" +
                                          pLocationObjectId, true, true, false, false, false, false, false);
@@ -397,14 +397,14 @@ namespace Calranex.UnityConnection.NetworkMigrationTool
 
             // The parent, when there is one, is listed first, followed by the children in tree
             // order.
-            if (okNode.Parent != null)
+            if (oTreeNode.Parent != null)
             {
-                NetworkNode oParentNode = GlobalItems.GetNodeByLocationId(okNode.Parent.Name);
+                NetworkNode oParentNode = GlobalItems.GetNodeByLocationId(oTreeNode.Parent.Name);
                 o.Add(oParentNode);
             }
-            foreach (var oChild in okNode.Nodes)
+            foreach (TreeNode oChild in oTreeNode.Nodes)
             {
-                NetworkNode oChildNode = GlobalItems.GetNodeByLocationId((oChild as TreeNode).Name);
+                NetworkNode oChildNode = GlobalItems.GetNodeByLocationId(oChild.Name);
                 o.Add(oChildNode);
             }
 

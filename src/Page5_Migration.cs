@@ -63,7 +63,7 @@ namespace Calranex.UnityConnection.NetworkMigrationTool
 
             var oTopology = Page3_DefineTopology.Default;
             var oLocationIds = new List<string> { oTopology.GetRootLocation() };
-            foreach (var oTierTwoId in oTopology.GetLocationIdsOfTireTwoNodes())
+            foreach (var oTierTwoId in oTopology.GetLocationIdsOfTierTwoNodes())
             {
                 oLocationIds.Add(oTierTwoId);
                 oLocationIds.AddRange(oTopology.GetChildrenOfNodeByLocationId(oTierTwoId));
