@@ -76,8 +76,7 @@ namespace Calranex.UnityConnection.NetworkMigrationTool
             // list is empty and the page passes.
             if (listServersToAddToTopology.Items.Count > 0)
             {
-                const string oMessage = "You must add all servers to the new network topology before proceeding";
-                MessageBox.Show(oMessage);
+                MessageBox.Show("You must add all servers to the new network topology before proceeding");
 
                 return false;
             }
@@ -213,15 +212,13 @@ namespace Calranex.UnityConnection.NetworkMigrationTool
         {
             if (listServersToAddToTopology.Items.Count == 0)
             {
-                string oMessage = "All nodes placed - you can clear the topology and start over if you want to make changes.";
-                MessageBox.Show(oMessage);
+                MessageBox.Show("All nodes placed - you can clear the topology and start over if you want to make changes.");
                 return;
             }
 
             if (listServersToAddToTopology.SelectedItem == null)
             {
-                string oMessage = "You must select a server to add to the topology";
-                MessageBox.Show(oMessage);
+                MessageBox.Show("You must select a server to add to the topology");
                 return;
             }
             var oSelectedNode = listServersToAddToTopology.SelectedItem as NetworkNode;
